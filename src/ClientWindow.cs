@@ -40,6 +40,7 @@ namespace LantaVan
 
         public ClientWindow(String startUrl, Xilium.CefGlue.CefPopupFeatures popupFeatures) : this(startUrl, false)
         {
+            StartPosition = FormStartPosition.Manual;
             Location = new System.Drawing.Point(popupFeatures.X ?? Location.X, popupFeatures.Y ?? Location.Y);
             ClientSize = new System.Drawing.Size(popupFeatures.Width ?? Size.Width, popupFeatures.Height ?? Size.Height);
         }
