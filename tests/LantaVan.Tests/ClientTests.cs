@@ -4,6 +4,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Windows.Forms;
+using Xilium.CefGlue;
 using Xunit;
 using static LantaVan.Tests.ClientFixture;
 
@@ -56,6 +57,25 @@ namespace LantaVan.Tests
             OnUi(() => { window.Close(); return 0; });
             Assert.False(OnUi(() => window.Visible || window.IsDisposed));
             Assert.False(OnUi(() => MainWindow.instance.Visible));
+        }
+
+        [Fact]
+        public void ExecRunsCodeShowDevToolsOpensThemAndReloadMakesANewPage()
+        {
+            Callback executed = new Callback("executed");
+            Run("__AC_ClientCall('Exec', 'executed(\\'code\\')')");
+            Assert.Equal(new[] { "code" }, executed.Wait());
+
+            TextWriter output = Console.Out;
+            StringWriter devTools = new StringWriter();
+            Console.SetOut(devTools);
+            Run("__AC_ClientCall('ShowDevTools')");
+            WaitFor(() => devTools.ToString().Contains("[cef] devtools"));
+            Console.SetOut(output);
+
+            CefV8Context page = OnUi(() => MainWindow.instance.webView.Browser.GetMainFrame().V8Context);
+            Run("__AC_ClientCall('Reload')");
+            WaitFor(() => MainWindow.instance.webView.Browser.GetMainFrame().V8Context != page);
         }
 
         [Fact]
@@ -114,6 +134,7 @@ namespace LantaVan.Tests
             {
                 IAsyncResult connection = server.BeginWaitForConnection(null, null);
                 Run("__AC_ClientCall('Send', '" + pipe + "', 'héllo', '5000')");
+                Assert.True(connection.AsyncWaitHandle.WaitOne(20000), "no connection");
                 server.EndWaitForConnection(connection);
                 Assert.Equal("héllo", new StreamReader(server).ReadToEnd());
             }
