@@ -156,7 +156,15 @@ namespace LantaVan
             string path = drive + ":\\.$CONN_INFO$.$$$";
             XmlDocument doc = new XmlDocument();
             doc.XmlResolver = null;
-            doc.Load(path);
+            try
+            {
+                doc.Load(path);
+            }
+            catch (Exception e)
+            {
+                Log.Warning(e);
+                return null;
+            }
             return doc;
         }
 

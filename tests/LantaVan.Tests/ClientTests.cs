@@ -172,12 +172,18 @@ namespace LantaVan.Tests
         public void FailedMainPageLoadsAgainWithTheSessionIdFromTheDrive()
         {
             string server = "http://127.0.0.1:" + FreePort();
+            // a malformed connection info is read again later, and stops nothing
+            string info = File.ReadAllText(@"T:\.$CONN_INFO$.$$$");
+            File.WriteAllText(@"T:\.$CONN_INFO$.$$$", "<ConnInfo>");
+            int logged = Log().Length;
             OnUi(() =>
             {
                 new ClientWindow(server + "/roiwebui/client_module?sessionId=old", true).Show();
                 return 0;
             });
             WaitFor(() => Log().Contains(server + "/roiwebui/client_module?sessionId=old failed"));
+            WaitFor(() => Log().Substring(logged).Contains("XmlException"));
+            File.WriteAllText(@"T:\.$CONN_INFO$.$$$", info);
 
             System.Collections.Concurrent.BlockingCollection<string> requests = new System.Collections.Concurrent.BlockingCollection<string>();
             Listen(server, context => requests.Add(context.Request.RawUrl));
