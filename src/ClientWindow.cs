@@ -42,7 +42,7 @@ namespace LantaVan
         {
             StartPosition = FormStartPosition.Manual;
             Location = new System.Drawing.Point(popupFeatures.X ?? Location.X, popupFeatures.Y ?? Location.Y);
-            ClientSize = new System.Drawing.Size(popupFeatures.Width ?? Size.Width, popupFeatures.Height ?? Size.Height);
+            ClientSize = new System.Drawing.Size(popupFeatures.Width ?? ClientSize.Width, popupFeatures.Height ?? ClientSize.Height);
         }
 
         internal void Initialize(CefWebBrowser webView)
