@@ -193,6 +193,7 @@ namespace LantaVan
                 p.Exited += delegate (object sender, EventArgs e)
                 {
                     Exec(callback + "()");
+                    p.Dispose();
                 };
             }
             this.SetForegroundWindow();
@@ -228,6 +229,7 @@ namespace LantaVan
                 p.Exited += delegate (object sender, EventArgs e)
                 {
                     Exec(callback + "()");
+                    p.Dispose();
                 };
             }
             Start(p);
@@ -286,6 +288,14 @@ namespace LantaVan
             catch (Exception e)
             {
                 Log.Error(e);
+            }
+            finally
+            {
+                // a process with a callback is disposed when it exits
+                if (!process.EnableRaisingEvents)
+                {
+                    process.Dispose();
+                }
             }
         }
 
