@@ -26,8 +26,8 @@ namespace LantaVan
                 {
                     using (var input = File.OpenRead(source))
                     {
-                        var hdb = System.Text.Encoding.UTF8.GetBytes(header);
-                        request.ContentLength = hdb.Length + input.Length;
+                        var headerBytes = System.Text.Encoding.UTF8.GetBytes(header);
+                        request.ContentLength = headerBytes.Length + input.Length;
 
                         using (Stream stream = request.GetRequestStream())
                         {
