@@ -96,7 +96,7 @@ namespace LantaVan
                     return HttpUtility.UrlDecode(disposition.FileName);
                 }
             }
-            return ("download-" + DateTime.Now.Ticks) + ".tmp";
+            return "download-" + DateTime.Now.Ticks + ".tmp";
         }
 
         private static void Pipe(Stream input, Stream output)
