@@ -193,7 +193,6 @@ namespace LantaVan
                 p.Exited += delegate (object sender, EventArgs e)
                 {
                     Exec(callback + "()");
-                    p.Dispose();
                 };
             }
             this.SetForegroundWindow();
@@ -229,7 +228,6 @@ namespace LantaVan
                 p.Exited += delegate (object sender, EventArgs e)
                 {
                     Exec(callback + "()");
-                    p.Dispose();
                 };
             }
             Start(p);
@@ -277,6 +275,14 @@ namespace LantaVan
 
         private void Start(System.Diagnostics.Process process)
         {
+            if (process.EnableRaisingEvents)
+            {
+                // after the callback, which was added first
+                process.Exited += delegate (object sender, EventArgs e)
+                {
+                    process.Dispose();
+                };
+            }
             try
             {
                 process.Start();
@@ -291,7 +297,6 @@ namespace LantaVan
             }
             finally
             {
-                // a process with a callback is disposed when it exits
                 if (!process.EnableRaisingEvents)
                 {
                     process.Dispose();
